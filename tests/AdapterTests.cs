@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Reflection;
 using Erp.Adapters;
 using Ice.Bpm.Context;
 using Ice.Core;
@@ -121,6 +122,8 @@ namespace Erp.Tests {
       CalculatedFieldAdapter adapter = new CalculatedFieldAdapter(new Caller());
       Assert.Same(adapter.CalculatedFieldList, adapter.GetCurrentDataSet(DataSetMode.ListDataSet));
       Assert.Same(adapter.CalculatedFieldData, adapter.GetCurrentDataSet(DataSetMode.DataDataSet));
+      string primaryTable = (string) typeof(CalculatedFieldAdapter).GetProperty("primaryTable", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(adapter);
+      Assert.NotNull(adapter.CalculatedFieldData.Tables[primaryTable]);
       DataSet search = adapter.GetCurrentSearchDataSet(SearchDataSetMode.Search);
       Assert.Same(search, adapter.GetCurrentSearchDataSet(SearchDataSetMode.Search));
       Assert.NotSame(search, adapter.GetCurrentSearchDataSet(SearchDataSetMode.List));

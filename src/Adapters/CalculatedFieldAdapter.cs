@@ -23,7 +23,7 @@ namespace Erp.Adapters {
     private CalculatedFieldDataSet _calculatedFieldList;
     private CalculatedFieldDataSet _calculatedFieldListSearch;
 
-    protected override string primaryTable { get { return "CalculateField"; } }
+    protected override string primaryTable { get { return "CalculatedField"; } }
 
     protected override string primaryColumn { get { return "SysRowID"; } }
 
