@@ -114,7 +114,7 @@ namespace Erp.Adapters {
         // silently dropped.
         if (this.calculatedFieldBO != null)
           return this.calculatedFieldBO.BpmContext;
-        return (ContextDataSet) null;
+        return null;
       }
       set {
         if (this.calculatedFieldBO == null)
@@ -248,21 +248,21 @@ namespace Erp.Adapters {
         this.calculatedFieldBO.Dispose();
         if (this._calculatedFieldData != null) {
           this._calculatedFieldData.Dispose();
-          this._calculatedFieldData = (CalculatedFieldDataSet) null;
+          this._calculatedFieldData = null;
         }
         if (this._calculatedFieldDataSearch != null) {
           this._calculatedFieldDataSearch.Dispose();
-          this._calculatedFieldDataSearch = (CalculatedFieldDataSet) null;
+          this._calculatedFieldDataSearch = null;
         }
         if (this._calculatedFieldList != null) {
           this._calculatedFieldList.Dispose();
-          this._calculatedFieldList = (CalculatedFieldDataSet) null;
+          this._calculatedFieldList = null;
         }
         if (this._calculatedFieldListSearch != null) {
           this._calculatedFieldListSearch.Dispose();
-          this._calculatedFieldListSearch = (CalculatedFieldDataSet) null;
+          this._calculatedFieldListSearch = null;
         }
-        this.calculatedFieldBO = (CalculatedFieldImpl) null;
+        this.calculatedFieldBO = null;
       }
       base.Dispose(disposing);
     }

@@ -31,9 +31,8 @@ namespace Erp.UI.App.CalculatedFieldEditor {
     /// </summary>
     public static object Start(object sender, string schemaName, string tableName,
       Guid foreignSysRowID, string classID, string fieldName) {
-      CalculatedFieldArgs calculatedFieldArgs = new CalculatedFieldArgs(sender, schemaName,
-           tableName, foreignSysRowID, classID, fieldName);
-      return ProcessCaller.LaunchForm(sender, PROCESS_NAME, (object) calculatedFieldArgs);
+      return ProcessCaller.LaunchForm(sender, PROCESS_NAME, new CalculatedFieldArgs(sender, schemaName,
+           tableName, foreignSysRowID, classID, fieldName));
     }
   }
 }
