@@ -153,20 +153,20 @@ namespace Erp.Adapters {
     /// already been shown to the user.
     /// </summary>
     public bool GetByRelatedTo(string relatedToSchemaName, string relatedToTableName, Guid relatedToSysRowID) {
-      bool flag = true;
+      bool success = true;
       if (this.OnBeforeAdapterMethod(nameof (GetByRelatedTo))) {
         try {
           this.calculatedFieldBO.GetByRelatedTo(relatedToSchemaName, relatedToTableName, relatedToSysRowID, this.calculatedFieldData);
         }
         catch (Exception ex) {
           ExceptionBox.Show(ex);
-          flag = false;
+          success = false;
         }
         this.OnAfterAdapterMethod(nameof (GetByRelatedTo));
       }
       else
-        flag = false;
-      return flag;
+        success = false;
+      return success;
     }
 
     /// <summary>
@@ -174,24 +174,24 @@ namespace Erp.Adapters {
     /// set. It has the same true and false rules as GetByRelatedTo.
     /// </summary>
     public bool GetNewCalculatedField(string relatedToSchemaName, string relatedToTableName, Guid relatedToSysRowID) {
-      bool flag = true;
+      bool success = true;
       if (this.OnBeforeAdapterMethod(nameof (GetNewCalculatedField))) {
         try {
           this.calculatedFieldBO.GetNewCalculatedField(relatedToSchemaName, relatedToTableName, relatedToSysRowID, this.calculatedFieldData);
         }
         catch (Exception ex) {
           ExceptionBox.Show(ex);
-          flag = false;
+          success = false;
         }
         this.OnAfterAdapterMethod(nameof (GetNewCalculatedField));
       }
       else
-        flag = false;
-      return flag;
+        success = false;
+      return success;
     }
 
     public bool UpdateCalculatedField() {
-      bool flag = true;
+      bool success = true;
       if (this.OnBeforeAdapterMethod(nameof (UpdateCalculatedField))) {
         try {
           this.calculatedFieldBO.UpdateCalculatedField(this.calculatedFieldData);
@@ -201,19 +201,19 @@ namespace Erp.Adapters {
         }
         catch (Exception ex) {
           ExceptionBox.Show(ex);
-          flag = false;
+          success = false;
         }
         // The after-hook runs whether or not the service call failed. It is skipped only when the
         // before-hook vetoed the call.
         this.OnAfterAdapterMethod(nameof (UpdateCalculatedField));
       }
       else
-        flag = false;
-      return flag;
+        success = false;
+      return success;
     }
 
     public bool CheckFormulaSyntax(string fieldName) {
-      bool flag = true;
+      bool success = true;
       if (this.OnBeforeAdapterMethod(nameof (CheckFormulaSyntax))) {
         try {
           // Rows whose name matches under KeyCompare are marked as updated before the check, so
@@ -227,13 +227,13 @@ namespace Erp.Adapters {
         }
         catch (Exception ex) {
           ExceptionBox.Show(ex);
-          flag = false;
+          success = false;
         }
         this.OnAfterAdapterMethod(nameof (CheckFormulaSyntax));
       }
       else
-        flag = false;
-      return flag;
+        success = false;
+      return success;
     }
 
     public CalculatedFieldAdapter(object Sender)
